@@ -25,7 +25,7 @@ public partial class QueryBuilder : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        Theme = Session["theme"].ToString();  
+        Theme = Convert.ToString(Session["theme"]);  
         Title = "MaxBlox";       
     }
     protected void Page_Load(object sender, System.EventArgs e)
@@ -279,6 +279,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                 {
                     btnUpdate.Visible = false;
                     btnSave.Visible = true;
+                    p_sy_report_sql_report_base_id.Text = getSQLId();
                 }
             }
         }
@@ -525,7 +526,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                 ListItem li = p_sy_report_sql_list_object.Items.FindByValue(dseInputInfo.Tables["p_sy_report_sql"].Rows[0]["primary_object_id"].ToString());
 
                 if (li != null)
-                    p_sy_report_sql_list_object.SelectedValue = dseInputInfo.Tables["p_sy_report_sql"].Rows[0]["primary_object_id"].ToString();
+                    p_sy_report_sql_list_object.SelectedValue = p_sy_report_sql_primary_object_id.SelectedValue = dseInputInfo.Tables["p_sy_report_sql"].Rows[0]["primary_object_id"].ToString();
                 else
                     p_sy_report_sql_primary_object_id.SelectedValue = "";
                                 
@@ -1309,6 +1310,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                     dd.ID = "ddl_Fld_" + fieldID;
                     dd.CssClass = "controlfont";
                     dd.Width = 150;
+                    dd.EnableViewState = false;
 
                     foreach (DataRow drAtt in dsObjAtt.Tables[0].Select("af_row_id = '" + fieldID + "'", "attrib_seq asc"))
                     {

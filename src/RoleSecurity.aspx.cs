@@ -21,7 +21,7 @@ public partial class RoleSecurity : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        Theme = Session["theme"].ToString();
+        Theme = Convert.ToString(Session["theme"]);
         Title = "MaxBlox";
     }
     protected void Page_Load(object sender, EventArgs e)

@@ -18,7 +18,7 @@ class FormFields(HTMLParser):
         a = dict(attrs)
         if tag == "input" and a.get("name") and a.get("type") not in ("submit", "image"):
             if a.get("type") != "checkbox" or "checked" in a:
-                self.values[a["name"]] = a.get("value", "on")
+                self.values[a["name"]] = a.get("value", "on" if a.get("type") == "checkbox" else "")
         elif tag == "select":
             self.select = a.get("name")
         elif tag == "option" and self.select and ("selected" in a or self.select not in self.values):
@@ -34,8 +34,8 @@ class FormFields(HTMLParser):
             self.textarea = None
 
     def handle_data(self, data):
-        if self.textarea:
-            self.values[self.textarea] += data
+        if self.textarea:  # a browser drops the line break that opens a text area
+            self.values[self.textarea] += data if self.values[self.textarea] else re.sub(r"^\r?\n", "", data)
 
 
 class Browser:
@@ -50,13 +50,16 @@ class Browser:
         return self.page
 
     def post(self, changes=None, button=None, target="", image=None):
-        """Posts the form back: changes set (None removes) fields; button names a submit button by id suffix."""
+        """Posts the form back: changes set fields (True ticks a box, None unticks or removes); button names a submit button."""
         data = FormFields(self.page).values
         data["__EVENTTARGET"] = self.name(target) if target else ""
         for key, value in (changes or {}).items():
             name = self.name(key)
             if value is None:
                 data.pop(name, None)
+            elif value is True:
+                found = re.search(r'<input[^>]*name="%s"[^>]*>' % re.escape(name), self.page).group(0)
+                data[name] = (re.search(r'value="([^"]*)"', found) or [None, "on"])[1]
             else:
                 data[name] = value
         if button:

@@ -258,7 +258,7 @@ static class Program
             }
             catch (Exception exc) when (exc is SqliteException || exc is InvalidOperationException || exc is NotSupportedException)
             {
-                WriteError(w, exc is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : exc.Message);
+                WriteError(w, Regex.Replace(exc.Message, @"^SQLite Error \d+: '(.*)'\.$", "$1", RegexOptions.Singleline));
                 WriteDone(w, 0x02, 0, 0);
             }
         }
