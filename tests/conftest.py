@@ -95,3 +95,14 @@ def admin():
 @pytest.fixture
 def clerk():
     return Browser("clerk")
+
+
+def message(browser):
+    """The text of the page's message label."""
+    found = re.search(r'lblMessage">(.*?)</span>', browser.page, re.S)
+    return re.sub(r"\s+", " ", html.unescape(re.sub(r"<[^>]+>", " ", found.group(1)))).strip() if found else ""
+
+
+def ticked(browser):
+    """The ids of the ticked access checkboxes."""
+    return sorted(name.split("$")[-1] for name in FormFields(browser.page).values if "$chk_" in name)
