@@ -25,6 +25,16 @@ def test_new_role_form(admin):
         assert name in admin.text()
     assert "chk_change_owner_o000000000000004" in page and "icon_security.gif" in page
     assert "showHideTooltipDIV" in page and "A role groups the menus" in page
+    assert query("select count(*) from sy_mnu_log where menu_id = 'mn_roles' and user_id = 'u000000000000001'")[0][0] > 0
+
+
+def test_dashboard_list_without_a_bind(admin):
+    query("update sy_pg_ctr set control_bind_id = '' where control_name = 'Default Dashboard'")
+    try:
+        admin.get(ROLE)
+        assert re.findall(r'<option value="([^"]*)"', admin.page) == [""] and "Role ID" in admin.page
+    finally:
+        query("update sy_pg_ctr set control_bind_id = 'bd00000000000001' where control_name = 'Default Dashboard'")
 
 
 def test_quick_links_only_for_the_root_role(clerk):
