@@ -21,14 +21,15 @@ public class Master
             string strNow = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
             foreach (DataTable dt in dsInput.Tables)
             {
-                DataRow[] drPages = dsPageInfo.Tables["Page"].Select("page_id = '" + dt.TableName.Replace("'", "''") + "'");
+                string strPageFilter = "page_id = '" + dt.TableName.Replace("'", "''") + "'";
+                DataRow[] drPages = dsPageInfo.Tables["Page"].Select(strPageFilter);
                 if (drPages.Length == 0)
                 {
                     continue;
                 }
                 string strTable = drPages[0]["page_table_name"].ToString();
                 List<string> lstColumns = new List<string>();
-                foreach (DataRow drCtrl in dsPageInfo.Tables["PageCtrl"].Select("page_id = '" + dt.TableName.Replace("'", "''") + "'"))
+                foreach (DataRow drCtrl in dsPageInfo.Tables["PageCtrl"].Select(strPageFilter))
                 {
                     if (dt.Columns.Contains(drCtrl["control_id"].ToString()))
                     {

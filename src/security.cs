@@ -103,9 +103,11 @@ public class security
 
     public void getPagesetRights(string strPageSetId, ref bool blnWrite, ref bool blnUpdate, ref bool blnDelete)
     {
-        blnWrite = getRightsForMRUObjects(strPageSetId, "create");
-        blnUpdate = getRightsForMRUObjects(strPageSetId, "edit");
-        blnDelete = getRightsForMRUObjects(strPageSetId, "delete");
+        DataRow drPage = getFirstPage(strPageSetId);
+        string strObjectId = (drPage == null) ? "" : drPage["object_id"].ToString();
+        blnWrite = getObjectRightsForUser(strObjectId, "create");
+        blnUpdate = getObjectRightsForUser(strObjectId, "edit");
+        blnDelete = getObjectRightsForUser(strObjectId, "delete");
     }
 
     // The application variables as {@name} keys
