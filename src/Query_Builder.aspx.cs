@@ -131,6 +131,7 @@ public partial class QueryBuilder : System.Web.UI.Page
             p_sy_report_sql_primary_object_id.Items.Clear();
             p_sy_report_sql_primary_object_id.Items.Add(new ListItem("--Select a Object--", ""));
             p_sy_report_sql_list_object.Items.Clear();
+            p_sy_report_sql_list_object.Items.Add(new ListItem("--Select a Object--", ""));
 
             foreach (DataRow dr in dt.Select("", "object_name asc"))
             {
@@ -534,6 +535,7 @@ public partial class QueryBuilder : System.Web.UI.Page
 
                 String strSysQry = dseInputInfo.Tables["p_sy_report_sql"].Rows[0]["is_system_query"].ToString();
                 p_sy_report_sql_is_system_query.Checked = (strSysQry == "") ? false : Convert.ToBoolean(strSysQry);
+                p_sy_report_sql_is_user_query.Value = (p_sy_report_sql_is_system_query.Checked) ? "" : "1";
 
                 if (p_sy_report_sql_is_system_query.Checked)
                 {
@@ -1614,7 +1616,8 @@ public partial class QueryBuilder : System.Web.UI.Page
 
                             getAggregateField(ref sField, dr["aggregate"].ToString());
 
-                            sGroupBy = (sGroupBy.Length > 0) ? sGroupBy + ", " + sField : " group by " + sField;
+                            if (dr["aggregate"].ToString().ToLower() == "group by" || dr["aggregate"].ToString().ToLower() == "having")
+                                sGroupBy = (sGroupBy.Length > 0) ? sGroupBy + ", " + sField : " group by " + sField;
 
                             if (sCritr != "")
                                 sHaving = (sHaving.Length <= 0) ? " having " + sField + " = '" + sCritr + "'" : sHaving + " and " + sField + " = '" + sCritr + "'";

@@ -53,6 +53,13 @@ def test_ticked_columns_build_the_sql(admin):
     assert sql(admin) == admin.value("txt_sql_builder").strip() == "select [customer_name], [city] from [customer] ;"
 
 
+def test_new_page_keeps_sql_typed_before_an_object(admin):
+    admin.get(QUERY)
+    assert admin.value("p_sy_report_sql_list_object") == ""
+    typed = "select customer_name from customer where credit_limit > 250"
+    assert check(admin, typed) == "Query Parsed successfully." and sql(admin) == typed
+
+
 def test_grid_edits_rebuild_the_sql(admin):
     pick(admin, (0, 2))
     steps = [({"txt_Alias_" + NAME: "Name"}, "txt_Alias_" + NAME,
@@ -64,12 +71,13 @@ def test_grid_edits_rebuild_the_sql(admin):
              ({"ddl_Exp_" + NAME: "group by"}, "ddl_Exp_" + NAME,
               "select [customer_name] as [Name], [credit_limit] from [customer]  group by [customer_name], [credit_limit] having [credit_limit] = '500' or [credit_limit] = '300' Order By [credit_limit] desc;"),
              ({"ddl_Exp_" + LIMIT: "sum"}, "ddl_Exp_" + LIMIT,
-              "select [customer_name] as [Name], sum(credit_limit) from [customer]  group by [customer_name], sum(credit_limit) having sum(credit_limit) = '500' or sum(credit_limit) = '300' Order By sum(credit_limit) desc;"),
+              "select [customer_name] as [Name], sum(credit_limit) from [customer]  group by [customer_name] having sum(credit_limit) = '500' or sum(credit_limit) = '300' Order By sum(credit_limit) desc;"),
              ({"chb_output_" + NAME: None}, "chb_output_" + NAME,
-              "select sum(credit_limit) from [customer]  group by [customer_name], sum(credit_limit) having sum(credit_limit) = '500' or sum(credit_limit) = '300' Order By sum(credit_limit) desc;")]
+              "select sum(credit_limit) from [customer]  group by [customer_name] having sum(credit_limit) = '500' or sum(credit_limit) = '300' Order By sum(credit_limit) desc;")]
     for changes, target, expected in steps:
         admin.post(changes, target=target)
         assert sql(admin) == expected
+    assert "Query Parsed successfully." in check(admin, sql(admin))
 
 
 def test_unticking_every_column_and_ticking_again(admin):
@@ -138,6 +146,19 @@ def test_edit_restores_builder_and_updates(admin):
     assert [tuple(r[1:]) for r in rows] == [(CITY, "City"), (LIMIT, "")] and rows[0][0] == kept[0][0]
     admin.get(QUERY + "&PK=" + row)
     assert sql(admin) == "select [city] as [City], [credit_limit] from [customer] ;" and admin.value("p_sy_report_sql_report_base_desc").strip() == "By city"
+
+
+def test_edit_keeps_hand_written_sql(admin):
+    pick(admin, ())
+    typed = "select customer_name from customer where city = 'Leeds'"
+    admin.post({"p_sy_report_sql_report_base_sql": typed, "p_sy_report_sql_is_user_query": "1",
+                "p_sy_report_sql_report_base_name": "Hand written"}, button="btnSave")
+    row = query("select af_row_id from sy_report_sql where report_base_name = 'Hand written'")[0][0]
+    admin.get(QUERY + "&PK=" + row)
+    admin.post(button="btnCheck")
+    assert message(admin) == "Query Parsed successfully." and sql(admin) == typed
+    admin.post(button="btnUpdate")
+    assert query("select report_base_sql from sy_report_sql where af_row_id = ?", row) == [(typed,)]
 
 
 def test_copy_stores_new_query_with_builder_rows(admin):
