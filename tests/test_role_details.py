@@ -1,5 +1,5 @@
 """Role Details (RoleSecurity.aspx) through the running site."""
-import re
+import html, re
 from conftest import Browser, BASE, FormFields, query, message, ticked
 import requests
 
@@ -68,6 +68,16 @@ def test_edit_updates_role_and_rights(admin):
     assert admin.value("p_rol_role_name") == "Chief editors"
     assert ticked(admin) == sorted(set(RIGHTS) - {"chk_edit_o000000000000004"} | {"chk_create_o000000000000004", "chk_access_m000000000000002"})
     assert query("select count(*) from sy_obj_acc where role_id = ?", role) == [(1,)]
+
+
+def test_owner_search_popup_fills_the_owner_fields(admin):
+    role = save_role(admin, "Owned")
+    admin.get(ROLE + "&PK=" + role)
+    popup = admin.http.get(BASE + html.unescape(re.search(r"window\.open\(&#39;(.*?)&#39;", admin.page).group(1))).text
+    assert ("getElementById('ctl00_ContentPlaceHolder3_p_rol_owner_id').value = 'u000000000000002'; "
+            "d.getElementById('ctl00_ContentPlaceHolder3_txt_p_rol_owner_id').value = 'clerk'") in html.unescape(popup)
+    admin.post({"p_rol_owner_id": "u000000000000002", "txt_p_rol_owner_id": "clerk"}, button="btnUpdate")
+    assert admin.get(ROLE + "&PK=" + role) and admin.value("txt_p_rol_owner_id") == "clerk"
 
 
 def test_copy_stores_new_role_with_the_shown_rights(admin):
