@@ -569,9 +569,8 @@ public partial class QueryBuilder : System.Web.UI.Page
             if (checkSQL())
             {
                 checkSystemQuery();
-                if (SaveData())
+                if (SaveData() && SaveQueryBuild())
                 {
-                    SaveQueryBuild();
                     string redirectURL = getRefURL();
                     if (redirectURL.Length > 0) Response.Redirect(redirectURL);
                 }
@@ -590,9 +589,8 @@ public partial class QueryBuilder : System.Web.UI.Page
             if (checkSQL())
             {
                 checkSystemQuery();
-                if (UpdateData())
+                if (UpdateData() && SaveQueryBuild())
                 {
-                    SaveQueryBuild();
                     string redirectURL = getRefURL();
                     if (redirectURL.Length > 0) Response.Redirect(redirectURL);
                 }
@@ -766,7 +764,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                 objSQLConn = new System.Data.SqlClient.SqlConnection(Session["dbcon"].ToString());
                 objSQLConn.Open();
                 objSQLCmd = new System.Data.SqlClient.SqlCommand(qry, objSQLConn);
-                objSQLCmd.ExecuteNonQuery();
+                objSQLCmd.ExecuteReader(CommandBehavior.SchemaOnly).Close();
                 objSQLConn.Close();
                 objSQLCmd.Dispose();
                 objSQLConn.Dispose();
@@ -774,7 +772,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                 objSQLCmd = null;
                 objSQLConn = null;
             }
-            else if ((qry.Contains("$") == true) && (qry.Contains("#") == true) && (p_sy_report_sql_report_base_param.Text.Trim() == ""))
+            else if (((qry.Contains("$") == true) || (qry.Contains("#") == true)) && (p_sy_report_sql_report_base_param.Text.Trim() == ""))
             {
                 if (checkVariables("$") == false)
                     return false;
@@ -796,7 +794,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                 objSQLConn = new System.Data.SqlClient.SqlConnection(Session["dbcon"].ToString());
                 objSQLConn.Open();
                 objSQLCmd = new System.Data.SqlClient.SqlCommand(qry1, objSQLConn);
-                objSQLCmd.ExecuteNonQuery();
+                objSQLCmd.ExecuteReader(CommandBehavior.SchemaOnly).Close();
                 objSQLConn.Close();
                 objSQLCmd.Dispose();
                 objSQLConn.Dispose();
@@ -849,7 +847,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                 objSQLConn = new System.Data.SqlClient.SqlConnection(Session["dbcon"].ToString());
                 objSQLConn.Open();
                 objSQLCmd = new System.Data.SqlClient.SqlCommand(qry, objSQLConn);
-                objSQLCmd.ExecuteNonQuery();
+                objSQLCmd.ExecuteReader(CommandBehavior.SchemaOnly).Close();
                 objSQLConn.Close();
                 objSQLCmd.Dispose();
                 objSQLConn.Dispose();
@@ -1804,7 +1802,7 @@ public partial class QueryBuilder : System.Web.UI.Page
             LogWriter.WriteLog("Error in QueryBuilder: loadQueryExpTable: " + ex.Message);
         }
     }
-    private void SaveQueryBuild()
+    private bool SaveQueryBuild()
     {
         Master objMaster = new Master();
         ScreenReader objscreen = new ScreenReader();
@@ -1844,13 +1842,15 @@ public partial class QueryBuilder : System.Web.UI.Page
                     colObjTempQ.Expression = "'" + dseInputInfo.Tables[0].Rows[0]["primary_object_id"].ToString() + "'";
 
                     DataColumn colQueryTempQ = dtQueryExp.Columns["query_id"];
-                    colQueryTempQ.Expression = "'" + dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString() + "'";
+                    colQueryTempQ.Expression = "'" + dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString().Replace("'", "''") + "'";
 
                     //for insert..
                     dtQueryExp.TableName = "p_report_sql_setting";
 
                     //getting existing records..
-                    dtTempQSetting = objdb.GetDataTable("select * from sy_report_sql_setting where query_id = '" + dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString() + "'");
+                    SqlCommand cmdSetting = new SqlCommand("select * from sy_report_sql_setting where query_id = @query_id");
+                    cmdSetting.Parameters.AddWithValue("@query_id", dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString());
+                    dtTempQSetting = objdb.GetDataTable(cmdSetting);
 
                     if (dtTempQSetting.Rows.Count == 0 || IsCheckCopy)
                     {
@@ -1865,7 +1865,7 @@ public partial class QueryBuilder : System.Web.UI.Page
 
                         dseInputInfoSetting.Tables.Add(dtQueryExp.Copy());
 
-                        objMaster.ProcessOperation(dsePageInfoSetting, dseInputInfoSetting, "INSERT");
+                        if (!objMaster.ProcessOperation(dsePageInfoSetting, dseInputInfoSetting, "INSERT")) throw new Exception(objMaster.ErrorMessage);
                     }
                     else
                     {
@@ -1897,11 +1897,11 @@ public partial class QueryBuilder : System.Web.UI.Page
                         colObjTempQ.Expression = "'" + System.Web.HttpContext.Current.Session["user_afrowid"].ToString() + "'";
 
                         dseInputInfoSetting.Tables.Add(dtQueryExp.Copy());
-                        objMaster.ProcessOperation(dsePageInfoSetting, dseInputInfoSetting, "INSERT");
+                        if (!objMaster.ProcessOperation(dsePageInfoSetting, dseInputInfoSetting, "INSERT")) throw new Exception(objMaster.ErrorMessage);
 
                         dseInputInfoSetting = new System.Data.DataSet();
                         dseInputInfoSetting.Tables.Add(dttable_save.Copy());
-                        objMaster.ProcessOperation(dsePageInfoSetting, dseInputInfoSetting, "UPDATE");
+                        if (!objMaster.ProcessOperation(dsePageInfoSetting, dseInputInfoSetting, "UPDATE")) throw new Exception(objMaster.ErrorMessage);
 
                         //for Delete..
                         if (afrowidQ != "")
@@ -1929,6 +1929,8 @@ public partial class QueryBuilder : System.Web.UI.Page
         catch (Exception ex)
         {
             LogWriter.WriteLog("Error: RoleSecurity: SaveQueryBuild() : " + ex.Message);
+            lblMessage.Text = wrapItAsMessage("<img src=\"Images/error.gif\" alt=\"Error\"></img>&nbsp;Query settings not saved. Error: " + System.Web.HttpUtility.HtmlEncode(ex.Message), true);
+            return false;
         }
         finally
         {
@@ -1951,6 +1953,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                 dttable_save.Dispose();
             }
         }
+        return true;
     }
     #endregion
 

@@ -104,6 +104,8 @@ def test_check_messages(admin):
              ("select * from nosuch", "no such table: nosuch")]
     for text, expected in cases:
         assert expected in check(admin, text)
+    assert check(admin, "select * from customer; update customer set city = 'Paris'") == "Query Parsed successfully."
+    assert query("select count(*) from customer where city = 'Paris'") == [(0,)]
     assert check(admin, "select * from customer where city = $city$", "city.customer.city") == "Parameters not defined properly."
     assert check(admin, "select * from customer where city = $town$", "[city][customer.city]") == "Parameters not used in the SQL Query."
     assert check(admin, "select * from customer where city = '$city$'", "[city][customer.city]") == "Query Parsed successfully."

@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server (not the real server): a small TDS 7.4 server on 127.0.0.1 that
 // answers the project's System.Data.SqlClient calls (PRELOGIN without encryption, LOGIN7, SQL batches,
-// sp_executesql RPC calls) by running every statement in SQLite (Microsoft.Data.Sqlite).
+// sp_executesql RPC calls) by running every statement in SQLite (Microsoft.Data.Sqlite); under SET FMTONLY ON it
+// only compiles them.
 // Usage: SqlServerStandIn <port> <database file> [<script run when the file does not exist yet>]
 using System;
 using System.Collections.Generic;
@@ -239,6 +240,9 @@ static class Program
     static string Rewrite(string sql) =>
         Regex.Replace(sql, @"convert\s*\(\s*int\s*,\s*([^()]*?)\s*\)", "cast($1 as integer)", RegexOptions.IgnoreCase);
 
+    // SET FMTONLY ON / OFF (SqlClient's CommandBehavior.SchemaOnly): with ON the statements are compiled, not run
+    static readonly Regex FormatOnly = new Regex(@"\s*set\s+fmtonly\s+(on|off)\s*;", RegexOptions.IgnoreCase);
+
     static void Execute(BinaryWriter w, string sql, IEnumerable<KeyValuePair<string, object>> parameters)
     {
         lock (db)
@@ -246,9 +250,15 @@ static class Program
             try
             {
                 using var cmd = db.CreateCommand();
-                cmd.CommandText = Rewrite(sql);
+                cmd.CommandText = Rewrite(FormatOnly.Replace(sql, ""));
                 foreach (var p in parameters ?? Enumerable.Empty<KeyValuePair<string, object>>())
                     cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
+                if (FormatOnly.Matches(sql).Any(m => m.Groups[1].Value.ToLowerInvariant() == "on"))
+                {
+                    cmd.Prepare();
+                    WriteDone(w, 0, 0, 0);
+                    return;
+                }
                 using var reader = cmd.ExecuteReader();
                 do
                 {
