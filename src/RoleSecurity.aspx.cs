@@ -874,6 +874,10 @@ public partial class RoleSecurity : System.Web.UI.Page
         {
             string Rowid = "";
             string strpgs_id = "";
+            bool blnDelBtn = true;
+            string strmessage = "";
+            //CheckOverrideAccess
+            getDelOverrideAccess(ref blnDelBtn, dsePageInfo.Tables["page"].Rows[0]["page_id"].ToString(), dsePageInfo.Tables["page"].Rows[0]["page_table_name"].ToString(), ref strmessage);
 
             if (Request.QueryString["pgs_id"] != null)
             {
@@ -884,7 +888,7 @@ public partial class RoleSecurity : System.Web.UI.Page
             {
                 Rowid = Request.QueryString["PK"].ToString().Replace("'", "''");
             }
-            if (Rowid != "")
+            if (Rowid != "" && blnDelBtn)
             {
                 //Forward to Datagrid page
                 string strURL = Navigator.getURL(Request.Url.ToString());
@@ -965,7 +969,7 @@ public partial class RoleSecurity : System.Web.UI.Page
 
     private bool getOverrideForThisRecord(string Condition)
     {
-        bool bresult = true;
+        bool bresult = false;
         try
         {
 
@@ -1136,7 +1140,7 @@ public partial class RoleSecurity : System.Web.UI.Page
         catch (Exception exc)
         {
             LogWriter.WriteLog("Error : RoleSecurity: SaveData() : " + exc.Message);
-            return blnRes;
+            return false;
         }
         return blnRes;
     }
@@ -1171,7 +1175,7 @@ public partial class RoleSecurity : System.Web.UI.Page
         catch (Exception exc)
         {
             LogWriter.WriteLog("Error : RoleSecurity: UpdateData() : " + exc.Message);
-            return blnRes;
+            return false;
         }
         return blnRes;
     }
@@ -1216,6 +1220,11 @@ public partial class RoleSecurity : System.Web.UI.Page
                             // Check available datarows and check changes based on primary key
                             foreach (DataRow dr in dt.Rows)
                             {
+                                // A copy stores each access row of the role it copies, changed or not
+                                if (blnCopyMode && dr["rol_af_row_id"].ToString() != "")
+                                {
+                                    dr.SetAdded();
+                                }
                                 CheckBox chk = (CheckBox)frmObj.FindControl("ContentPlaceHolder3").FindControl("chk_access_" + dr["af_row_id"].ToString());
                                 if (chk != null && chk.Checked == true && dr["is_accessible"].ToString() != "True")
                                 {
@@ -1246,6 +1255,10 @@ public partial class RoleSecurity : System.Web.UI.Page
                             dt.AcceptChanges();
                             foreach (DataRow dr in dt.Rows)
                             {
+                                if (blnCopyMode && dr["rol_af_row_id"].ToString() != "")
+                                {
+                                    dr.SetAdded();
+                                }
                                 CheckBox chk1 = (CheckBox)frmObj.FindControl("ContentPlaceHolder3").FindControl("chk_read_" + dr["af_row_id"].ToString());
                                 if (chk1 != null && chk1.Checked == true && dr["read"].ToString() != "True")
                                 {

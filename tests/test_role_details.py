@@ -113,6 +113,8 @@ def test_view_mode_buttons_and_delete(admin):
 def test_view_buttons_follow_rights_and_overrides(admin, clerk):
     admin.get("RoleSecurity.aspx?pgs_id=ps_role&VMODE=1&PK=e7029dafbe379f85")
     assert "You do not have access to delete" in admin.page
+    admin.post(image="btnDelTop")
+    assert query("select count(*) from sy_rol where af_row_id = 'e7029dafbe379f85'") == [(1,)]
     clerk.get("RoleSecurity.aspx?pgs_id=ps_role&VMODE=1&PK=e7029dafbe379f85")
     assert "btnEditTop" in clerk.page and "btnCpyTop" in clerk.page and "btnDelTop" not in clerk.page
 
