@@ -1331,7 +1331,7 @@ public partial class RoleSecurity : System.Web.UI.Page
                                     else
                                     {
                                         strQry.Append("INSERT INTO [sy_rol_acc]([af_row_id],[role_id],[menu_id],[is_accessible],[created_by],[created_at],[modified_at],[modified_by],[owner_id])VALUES('" +
-                                         objScreenReader.getHashKey() + "','" + dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString() + "','" + dr["menu_id"].ToString() + "'," + (dr["is_accessible"].ToString() == "True" ? "1" : "0") +
+                                         objScreenReader.getHashKey() + "',@role_id,'" + dr["menu_id"].ToString() + "'," + (dr["is_accessible"].ToString() == "True" ? "1" : "0") +
                                          ",'" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + DateTime.Now.ToUniversalTime().ToString() + "','" + DateTime.Now.ToUniversalTime().ToString() +
                                          "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "');");
                                     }
@@ -1349,7 +1349,7 @@ public partial class RoleSecurity : System.Web.UI.Page
                                     else
                                     {
                                         strQry.Append("INSERT INTO [sy_report_acc]([af_row_id],[role_id],[report_id],[is_accessible],[created_by],[created_at],[modified_at],[modified_by],[owner_id])VALUES('" +
-                                         objScreenReader.getHashKey() + "','" + dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString() + "','" + dr["af_row_id"].ToString() + "'," + (dr["is_accessible"].ToString() == "True" ? "1" : "0") +
+                                         objScreenReader.getHashKey() + "',@role_id,'" + dr["af_row_id"].ToString() + "'," + (dr["is_accessible"].ToString() == "True" ? "1" : "0") +
                                          ",'" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + DateTime.Now.ToUniversalTime().ToString() + "','" + DateTime.Now.ToUniversalTime().ToString() +
                                          "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "');");
                                     }
@@ -1367,7 +1367,7 @@ public partial class RoleSecurity : System.Web.UI.Page
                                     else
                                     {
                                         strQry.Append("INSERT INTO [sy_quick_link_access]([af_row_id],[role_id],[quick_link],[is_accessible],[created_by],[created_at],[modified_at],[modified_by],[owner_id])VALUES('" +
-                                         objScreenReader.getHashKey() + "','" + dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString() + "','" + dr["af_row_id"].ToString() + "'," + (dr["is_accessible"].ToString() == "True" ? "1" : "0") +
+                                         objScreenReader.getHashKey() + "',@role_id,'" + dr["af_row_id"].ToString() + "'," + (dr["is_accessible"].ToString() == "True" ? "1" : "0") +
                                          ",'" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + DateTime.Now.ToUniversalTime().ToString() + "','" + DateTime.Now.ToUniversalTime().ToString() +
                                          "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "');");
                                     }
@@ -1387,7 +1387,7 @@ public partial class RoleSecurity : System.Web.UI.Page
                                     else
                                     {
                                         strQry.Append("INSERT INTO [sy_obj_acc]([af_row_id],[role_id],[object_id],[read],[create],[edit],[delete],[change_owner],[created_by],[created_at],[modified_at],[modified_by],[owner_id])VALUES('" +
-                                        objScreenReader.getHashKey() + "','" + dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString() + "','" + dr["object_id"].ToString() + "'," + (dr["read"].ToString() == "True" ? "1" : "0") +
+                                        objScreenReader.getHashKey() + "',@role_id,'" + dr["object_id"].ToString() + "'," + (dr["read"].ToString() == "True" ? "1" : "0") +
                                         "," + (dr["create"].ToString() == "True" ? "1" : "0") + "," + (dr["edit"].ToString() == "True" ? "1" : "0") + "," + (dr["delete"].ToString() == "True" ? "1" : "0") +
                                         "," + (dr["change_owner"].ToString() == "True" ? "1" : "0") + ",'" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + DateTime.Now.ToUniversalTime().ToString() +
                                         "','" + DateTime.Now.ToUniversalTime().ToString() + "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "','" + HttpContext.Current.Session["user_afrowid"].ToString() + "');");
@@ -1400,6 +1400,7 @@ public partial class RoleSecurity : System.Web.UI.Page
                     if(strQry.ToString() != "")
                     {
                         SqlCommand cmd = new SqlCommand(strQry.ToString());
+                        cmd.Parameters.AddWithValue("@role_id", dseInputInfo.Tables[0].Rows[0]["af_row_id"].ToString());
                         objDB.ExecuteCmdObj(cmd, true);
                     }
                 }
