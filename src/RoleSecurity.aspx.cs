@@ -969,7 +969,7 @@ public partial class RoleSecurity : System.Web.UI.Page
 
     private bool getOverrideForThisRecord(string Condition)
     {
-        bool bresult = false;
+        bool bresult = true;
         try
         {
 
