@@ -103,12 +103,12 @@ public partial class RoleSecurity : System.Web.UI.Page
             }
             dsChildElement = oHDB.GetDataset("SELECT a.af_row_id, a.menu_id, a.menu_name, b.is_accessible, b.role_id, b.modified_at, b.af_row_id as rol_af_row_id FROM sy_mnu a LEFT JOIN sy_rol_acc b ON a.menu_id = b.menu_id and b.role_id = '" + strRoleID + "' order by a.menu_name asc;SELECT a.af_row_id, a.object_id, a.object_name, b.role_id, b.[read], b.[create], b.edit, b.[delete], b.change_owner, b.modified_at, b.af_row_id as rol_af_row_id FROM sy_obj a LEFT JOIN sy_obj_acc b ON a.object_id = b.object_id and b.role_id = '" + strRoleID + "' order by a.object_name asc;SELECT a.af_row_id, a.rpt_id, a.rpt_name, b.is_accessible, b.role_id, b.modified_at, b.af_row_id as rol_af_row_id FROM sy_report a LEFT JOIN sy_report_acc b ON a.af_row_id = b.report_id and b.role_id = '" + strRoleID + "' order by a.rpt_name asc;SELECT a.af_row_id, a.link_name, b.is_accessible, b.role_id, b.modified_at, b.af_row_id as rol_af_row_id FROM sy_quick_links a LEFT JOIN sy_quick_link_access b ON a.af_row_id = b.quick_link and b.role_id = '" + strRoleID + "' order by a.link_name asc;");
             // Render menu and object access datatable
-            bool Is_edit = false;
+            bool blnViewMode = false;
 
             if (((System.Web.HttpContext.Current.Request.QueryString["VMODE"] != null)) && (System.Web.HttpContext.Current.Request.QueryString["VMODE"] == "1"))
             {
                 //view mode
-                Is_edit = true;
+                blnViewMode = true;
             }
 
             HtmlTableRow tr = null;
@@ -151,11 +151,11 @@ public partial class RoleSecurity : System.Web.UI.Page
                         td.Width = "40%";
                         CheckBox chk = new CheckBox();
                         chk.ID = ("chk_access_" + row["af_row_id"].ToString());
-                        if (Is_edit)
+                        if (blnViewMode)
                         {
                             chk.Enabled = false;
                         }
-                        td.Controls.Add(((Control)(chk)));
+                        td.Controls.Add(chk);
                         tr.Cells.Add(td);
                         // to insert row in table with ID (tb_Menu/tb_report/tb_quick_lons) we are checking DataTable Column name for Task, Report and Quick Links
                         if (dt.Columns.Contains("menu_id"))
@@ -198,11 +198,11 @@ public partial class RoleSecurity : System.Web.UI.Page
                         td.Width = "10%";
                         CheckBox chk1 = new CheckBox();
                         chk1.ID = ("chk_read_" + row["af_row_id"].ToString());
-                        if (Is_edit)
+                        if (blnViewMode)
                         {
                             chk1.Enabled = false;
                         }
-                        td.Controls.Add(((Control)(chk1)));
+                        td.Controls.Add(chk1);
                         tr.Cells.Add(td);
                         td = new HtmlTableCell();
                         td.VAlign = "middle";
@@ -210,11 +210,11 @@ public partial class RoleSecurity : System.Web.UI.Page
                         td.Width = "10%";
                         CheckBox chk2 = new CheckBox();
                         chk2.ID = ("chk_create_" + row["af_row_id"].ToString());
-                        if (Is_edit)
+                        if (blnViewMode)
                         {
                             chk2.Enabled = false;
                         }
-                        td.Controls.Add(((Control)(chk2)));
+                        td.Controls.Add(chk2);
                         tr.Cells.Add(td);
                         td = new HtmlTableCell();
                         td.VAlign = "middle";
@@ -222,11 +222,11 @@ public partial class RoleSecurity : System.Web.UI.Page
                         td.Width = "10%";
                         CheckBox chk3 = new CheckBox();
                         chk3.ID = ("chk_edit_" + row["af_row_id"].ToString());
-                        if (Is_edit)
+                        if (blnViewMode)
                         {
                             chk3.Enabled = false;
                         }
-                        td.Controls.Add(((Control)(chk3)));
+                        td.Controls.Add(chk3);
                         tr.Cells.Add(td);
                         td = new HtmlTableCell();
                         td.VAlign = "middle";
@@ -234,11 +234,11 @@ public partial class RoleSecurity : System.Web.UI.Page
                         td.Width = "10%";
                         CheckBox chk4 = new CheckBox();
                         chk4.ID = ("chk_delete_" + row["af_row_id"].ToString());
-                        if (Is_edit)
+                        if (blnViewMode)
                         {
                             chk4.Enabled = false;
                         }
-                        td.Controls.Add(((Control)(chk4)));
+                        td.Controls.Add(chk4);
                         tr.Cells.Add(td);
                         td = new HtmlTableCell();
                         td.VAlign = "middle";
@@ -246,18 +246,18 @@ public partial class RoleSecurity : System.Web.UI.Page
                         td.Width = "15%";
                         CheckBox chk5 = new CheckBox();
                         chk5.ID = ("chk_change_owner_" + row["af_row_id"].ToString());
-                        if (Is_edit)
+                        if (blnViewMode)
                         {
                             chk5.Enabled = false;
                         }
-                        td.Controls.Add(((Control)(chk5)));
+                        td.Controls.Add(chk5);
                         tr.Cells.Add(td);
                         tb_object.Rows.Add(tr);
                     }
                 }
             }
             string roleid = HttpContext.Current.Session["roleid"].ToString();
-            string root_id = "e7029dafbe379f85";
+            string root_id = SecurityFilter.RootRoleId;
             if (roleid == root_id)
             {
                  tab_quick_links.Visible = true;
@@ -392,8 +392,6 @@ public partial class RoleSecurity : System.Web.UI.Page
             // Go through all the pages in the page set and only objects that we have read rights will be queried for data
             foreach (DataRow dr in dsePageInfo.Tables["page"].Rows)
             {
-                string strObjecttId = dr["object_id"].ToString();
-
                 // Check for read right before reading the data for the object
                 // Future: We need to introduce a overridden data read function to pass in the list of records for which
                 // we really need to do querying
@@ -422,7 +420,6 @@ public partial class RoleSecurity : System.Web.UI.Page
     private void getpageicons()
     {
         PageIcons pi = new PageIcons();
-        HDDatabase objDB = new HDDatabase();
         try
         {
             lblHeader.Text = ("&nbsp;" + pi.geticontextfrompageset(Request.QueryString["pgs_id"].ToString(), 2) + ("&nbsp;" + lblHeader.Text));
@@ -431,7 +428,7 @@ public partial class RoleSecurity : System.Web.UI.Page
         {
             LogWriter.WriteLog(("Error : RoleSecurity: getpageicons() " + exc.Message));
             // set default value if exception
-            lblHeader.Text = ("<img src=" + (PageIcons.strdefaulticon.ToString() + "></img>&nbsp;") + lblHeader.Text);
+            lblHeader.Text = ("<img src=" + (PageIcons.strdefaulticon + "></img>&nbsp;") + lblHeader.Text);
         }
         finally
         {
@@ -705,21 +702,20 @@ public partial class RoleSecurity : System.Web.UI.Page
                     return;
                 }
                 ImageButton btnprint = new ImageButton();
-                btnprint = new ImageButton();
                 btnprint.ID = "btnprintTop";
                 btnprint.ToolTip = "Printer friendly page";
                 btnprint.CausesValidation = false;
                 btnprint.ImageUrl = "images/mb_button_print.GIF";
                 btnprint.OnClientClick = "javascript:Popup=(window.open('Print.aspx?pgs_id=" + toScriptUrlValue(strPageSetId) + "&PK=" + toScriptUrlValue(Request.QueryString["PK"].ToString()) + "&mn=" +
                     toScriptUrlValue(Request.QueryString["mn"].ToString()) + "','Popup'," + "'toolbar=no,location=no,status=yes,menubar=no,scrollbars=yes,resizable=yes,width=800,height=630,left=100,top=30')||window).focus(); return false;";
-                litLabel.Controls.Add((Control)(btnprint));
+                litLabel.Controls.Add(btnprint);
 
                 litLabel.Controls.Add(new LiteralControl("&nbsp;"));
             }
         }
         catch (Exception exc)
         {
-            LogWriter.WriteLog(("Error: RoleSecurity: putHeaderButtons()" + exc.Message));
+            LogWriter.WriteLog(("Error: RoleSecurity: putPrintButtons()" + exc.Message));
 
         }
     }
@@ -754,7 +750,6 @@ public partial class RoleSecurity : System.Web.UI.Page
                 if (blnupdate)
                 {
                     ImageButton imgEdit = new ImageButton();
-                    imgEdit = new ImageButton();
                     imgEdit.ID = "btnEditTop";
                     imgEdit.ImageUrl = "images/mb_button_edit.gif";
                     imgEdit.ToolTip = "Edit";
@@ -767,7 +762,6 @@ public partial class RoleSecurity : System.Web.UI.Page
                 if (blnwrite)
                 {
                     ImageButton btncpy = new ImageButton();
-                    btncpy = new ImageButton();
                     btncpy.ID = "btnCpyTop";
                     btncpy.ToolTip = "Copy";
                     btncpy.CausesValidation = false;
@@ -784,7 +778,6 @@ public partial class RoleSecurity : System.Web.UI.Page
                     getDelOverrideAccess(ref blnDelBtn, dsePageInfo.Tables["page"].Rows[0]["page_id"].ToString(), dsePageInfo.Tables["page"].Rows[0]["page_table_name"].ToString(), ref strmessage);
 
                     ImageButton btnDel = new ImageButton();
-                    btnDel = new ImageButton();
                     btnDel.ID = "btnDelTop";
                     btnDel.ToolTip = "Delete";
                     btnDel.CausesValidation = false;
@@ -831,7 +824,7 @@ public partial class RoleSecurity : System.Web.UI.Page
             if (blnEdit)
             {
                 string strURL = Request.Url.ToString().ToLower();
-                strURL = strURL.ToString().Replace("&vmode=1", "").Replace("&vmode=0", "");
+                strURL = strURL.Replace("&vmode=1", "").Replace("&vmode=0", "");
                 if (strURL != "" && Request.QueryString["PK"] != null)
                 {
                     Response.Redirect(strURL, true);
@@ -839,9 +832,8 @@ public partial class RoleSecurity : System.Web.UI.Page
             }
             else
             {
-                string RowID;
-                RowID = "NoAccess.aspx?pgs_id=" + strPageSetId + "&PK=" + strmessage + "&mn=" + Request.QueryString["mn"];
-                Response.Redirect(RowID, true);
+                string strNoAccessURL = "NoAccess.aspx?pgs_id=" + strPageSetId + "&PK=" + strmessage + "&mn=" + Request.QueryString["mn"];
+                Response.Redirect(strNoAccessURL, true);
             }
 
         }
@@ -856,7 +848,7 @@ public partial class RoleSecurity : System.Web.UI.Page
         try
         {
             string strURL = Request.Url.ToString().ToLower();
-            strURL = strURL.ToString().Replace("&vmode=1", "").Replace("&vmode=0", "");
+            strURL = strURL.Replace("&vmode=1", "").Replace("&vmode=0", "");
             strURL = strURL + "&CPY=0";
             if (strURL != "" && Request.QueryString["PK"] != null)
             {
@@ -1001,7 +993,7 @@ public partial class RoleSecurity : System.Web.UI.Page
         return bresult;
     }
 
-    private void getDelOverrideAccess(ref bool bDelete, string Page_id, string Object_Table_Name, ref string Delete_rowid)
+    private void getDelOverrideAccess(ref bool bDelete, string Page_id, string Object_Table_Name, ref string Delete_message)
     {
         try
         {
@@ -1026,7 +1018,7 @@ public partial class RoleSecurity : System.Web.UI.Page
                             {
                                 bDelete = false;
                             }
-                            Delete_rowid = dr["message"].ToString();
+                            Delete_message = dr["message"].ToString();
                         }
                         break;
                 }
@@ -1312,7 +1304,6 @@ public partial class RoleSecurity : System.Web.UI.Page
                         }
 
                         // Get only changed records for insert or update process                        
-                        dtUpdatedRow = new DataTable();
                         dtUpdatedRow = dt.GetChanges();
 
                         // Process only when there is changes make to the data
