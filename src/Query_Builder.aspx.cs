@@ -197,9 +197,6 @@ public partial class QueryBuilder : System.Web.UI.Page
     }
     private void loadOwneridDropDown()
     {
-        HDDatabase objdb = new HDDatabase();
-        BindControl objBind = new BindControl();
-
         try
         {
             if (Request.QueryString["PK"] == null)
@@ -249,7 +246,7 @@ public partial class QueryBuilder : System.Web.UI.Page
     }
     private bool checkEditOperation()
     {
-        bool retVal = false;
+        bool isEdit = false;
         try
         {
             if (!IsPostBack)
@@ -257,10 +254,10 @@ public partial class QueryBuilder : System.Web.UI.Page
                 if (Request.QueryString["PK"] != null)
                 {
                     lblHeader.Text = " Query Designer - Edit";
-                    retVal = true;
+                    isEdit = true;
                     if (getData())
                     {
-                        setData(retVal);
+                        setData(isEdit);
                     }
                 }
                 if (Request.QueryString["CPY"] != null)
@@ -268,10 +265,10 @@ public partial class QueryBuilder : System.Web.UI.Page
                     if (Request.QueryString["CPY"] == "0")
                     {
                         lblHeader.Text = " Query Designer - Copy";
-                        retVal = false;
+                        isEdit = false;
                     }
                 }
-                if (retVal)
+                if (isEdit)
                 {
                     btnSave.Visible = false;
                     btnUpdate.Visible = true;
@@ -297,7 +294,6 @@ public partial class QueryBuilder : System.Web.UI.Page
     private void getpageicons()
     {
         PageIcons objpageicons = new PageIcons();
-        HDDatabase objhdb = new HDDatabase();
         try
         {
             string strid = Request.QueryString["pgs_id"].ToString();
@@ -307,7 +303,7 @@ public partial class QueryBuilder : System.Web.UI.Page
         catch (Exception ex)
         {
             LogWriter.WriteLog("Error :getpageicons() " + ex.Message);
-            lblHeader.Text = "<img src=" + PageIcons.strdefaulticon.ToString() + "></img>&nbsp;" + lblHeader.Text;
+            lblHeader.Text = "<img src=" + PageIcons.strdefaulticon + "></img>&nbsp;" + lblHeader.Text;
         }
         finally
         {
@@ -450,14 +446,14 @@ public partial class QueryBuilder : System.Web.UI.Page
             HDDatabase objhdb = new HDDatabase();
             string af_row_id = Request.QueryString["PK"].ToString();
             p_sy_report_sql_af_row_id.Value = af_row_id;
-            af_row_id = objhdb.GetColumnValue("select report_base_id from sy_report_sql where af_row_id = '" + af_row_id.Replace("'", "''") + "'");
+            string report_base_id = objhdb.GetColumnValue("select report_base_id from sy_report_sql where af_row_id = '" + af_row_id.Replace("'", "''") + "'");
 
             foreach (DataRow drPage in dsePageInfo.Tables["page"].Rows)
             {
                 string object_id = drPage["object_id"].ToString();
                 if (hdds.getObjectRightsForUser(object_id, "read"))
                 {
-                    string strSQL = "select * from " + drPage["page_table_name"].ToString() + " where report_base_id = '" + af_row_id + "'";
+                    string strSQL = "select * from " + drPage["page_table_name"].ToString() + " where report_base_id = '" + report_base_id + "'";
                     DataTable dtTempTable = objhdb.GetDataTable(strSQL);
                     dtTempTable.TableName = drPage["page_id"].ToString();
                     dseInputInfo.Tables.Add(dtTempTable.Copy());
@@ -1024,7 +1020,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                     }
                     else
                     {
-                        htSysVar = (System.Collections.Hashtable)System.Web.HttpContext.Current.Session["SysVar"];
+                        htSysVar = (Hashtable)System.Web.HttpContext.Current.Session["sysvar"];
                     }
 
                     if (htSysVar.Contains(hsParam[str].ToString()))
@@ -1075,7 +1071,7 @@ public partial class QueryBuilder : System.Web.UI.Page
                             strVarVal = objhdb.GetColumnValue(objMaster.ReplaceVariables(dr["sy_var_value"].ToString(), ref sysVar));
                             if (sysVar.Contains("{!" + dr["sy_var_name"].ToString() + "}"))
                             {
-                                if (((strVarVal.ToLower()) != (sysVar["{!" + dr["sy_var_name"].ToString() + "}"].ToString().Trim())) && (strVarVal.ToString().Trim() != ""))
+                                if (((strVarVal.ToLower()) != (sysVar["{!" + dr["sy_var_name"].ToString() + "}"].ToString().Trim())) && (strVarVal.Trim() != ""))
                                 {
                                     sysVar["{!" + dr["sy_var_name"].ToString() + "}"] = strVarVal;
                                 }
@@ -1928,7 +1924,7 @@ public partial class QueryBuilder : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            LogWriter.WriteLog("Error: RoleSecurity: SaveQueryBuild() : " + ex.Message);
+            LogWriter.WriteLog("Error in QueryBuilder: SaveQueryBuild: " + ex.Message);
             lblMessage.Text = wrapItAsMessage("<img src=\"Images/error.gif\" alt=\"Error\"></img>&nbsp;Query settings not saved. Error: " + System.Web.HttpUtility.HtmlEncode(ex.Message), true);
             return false;
         }
